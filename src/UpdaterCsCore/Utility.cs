@@ -148,7 +148,7 @@ namespace UpdaterCsCore
             {
                 if (currentPath[currentPath.Length - 1] != '\\' && currentPath[currentPath.Length - 1] != '/')
                 {
-                    currentPath += '\\';
+                    currentPath += Path.DirectorySeparatorChar;
                 }
             }
 
