@@ -61,6 +61,17 @@ namespace UpdaterCsCore.Tests
             Directory.Delete(Path.GetDirectoryName(copy), true);
         }
 
+        [Fact]
+        public void GetIniElementReadsTheFile()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ini");
+            File.WriteAllText(file, "[Other]\nVersion=0.1\n; Version=0.2\n[ AppAutoUpdate ]\n version = 1.2.3 \n");
+            Assert.Equal("1.2.3", Utility.GetIniElement(file, "appautoupdate", "VERSION"));
+            Assert.Equal(string.Empty, Utility.GetIniElement(file, "AppAutoUpdate", "Url"));
+            File.Delete(file);
+            Assert.Equal(string.Empty, Utility.GetIniElement(file, "AppAutoUpdate", "Version"));
+        }
+
         private class NumberList : IReadOnlyListCustom<int>
         {
             public override int this[int index] => index * 10;
