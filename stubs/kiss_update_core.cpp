@@ -5,8 +5,16 @@
 #include <algorithm>
 #include <atomic>
 #include <cctype>
+#include <chrono>
+#include <condition_variable>
 #include <cstdlib>
+#include <filesystem>
+#include <mutex>
 #include <string>
+#include <thread>
+#include <vector>
+
+namespace fs = std::filesystem;
 
 namespace
 {
@@ -77,6 +85,95 @@ namespace
             text.copy(buffer, count);
             buffer[count] = 0;
         }
+    }
+
+    struct UpdateManager
+    {
+        std::u16string sourcePath, targetPath, lastErrorText;
+    };
+
+    // All state behind one mutex: it is polled from another thread while the worker runs.
+    struct UpdateProcess
+    {
+        std::mutex mutex;
+        std::condition_variable changed;
+        std::thread worker;
+        std::u16string sourcePath, targetPath, stateItem, stateArgument, lastErrorText;
+        int updateMode = -1;
+        bool isSetup = false, isStarted = false, isProcessing = false, isWaitingDisk = false;
+        bool isSuspended = false, isCancelRequested = false, isError = false, isStateRead = false;
+        double progressValue = 0;
+    };
+
+    void SetState(UpdateProcess* process, const char16_t* item, const std::u16string& argument)
+    {
+        process->stateItem = item;
+        process->stateArgument = argument;
+        process->isStateRead = false;
+    }
+
+    // Copies the source tree into the target; returns the final state item, or nullptr after an error.
+    const char16_t* CopyTree(UpdateProcess* process, std::unique_lock<std::mutex>& lock)
+    {
+        fs::path source = process->sourcePath, target = process->targetPath, relative = ".";
+        std::vector<fs::path> files;
+        try
+        {
+            // The source folder is the disk: while it is missing, wait for a disk change check.
+            while (!fs::exists(source))
+            {
+                process->isWaitingDisk = true;
+                SetState(process, u"UpdateProcess_WaitingDisk", process->sourcePath);
+                process->changed.wait(lock, [process] { return process->isCancelRequested || !process->isWaitingDisk; });
+                if (process->isCancelRequested)
+                {
+                    return u"UpdateProcess_Cancelled";
+                }
+            }
+            for (auto& entry : fs::recursive_directory_iterator(source))
+            {
+                if (entry.is_regular_file())
+                {
+                    files.push_back(entry.path());
+                }
+            }
+            std::sort(files.begin(), files.end());
+
+            for (size_t i = 0; i < files.size(); i++)
+            {
+                process->changed.wait(lock, [process] { return process->isCancelRequested || !process->isSuspended; });
+                if (process->isCancelRequested)
+                {
+                    return u"UpdateProcess_Cancelled";
+                }
+                relative = files[i].lexically_relative(source);
+                SetState(process, u"UpdateProcess_Copying", relative.u16string());
+                // The caller only polls: give it up to a second to read this file's state.
+                process->changed.wait_for(lock, std::chrono::seconds(1), [process] { return process->isCancelRequested || process->isStateRead; });
+                lock.unlock();
+                auto targetFile = target / relative;
+                if (process->updateMode != 1 || !fs::exists(targetFile) || fs::file_size(targetFile) != fs::file_size(files[i])
+                    || fs::last_write_time(targetFile) < fs::last_write_time(files[i]))
+                {
+                    fs::create_directories(targetFile.parent_path());
+                    fs::copy_file(files[i], targetFile, fs::copy_options::overwrite_existing);
+                }
+                lock.lock();
+                process->progressValue = 100.0 * (i + 1) / files.size();
+            }
+        }
+        catch (const fs::filesystem_error& error)
+        {
+            if (!lock.owns_lock())
+            {
+                lock.lock();
+            }
+            process->isError = true;
+            process->lastErrorText = u"Failed to copy " + relative.u16string() + u": " + fs::u8path(error.code().message()).u16string();
+            return nullptr;
+        }
+        process->progressValue = 100;
+        return u"UpdateProcess_Completed";
     }
 }
 
@@ -149,5 +246,146 @@ extern "C"
     void DLL_UpdateCore_Localize_GetText(const char16_t* itemName, int language, char16_t* text, int textSize)
     {
         CopyText(Text(itemName ? itemName : u"", language), text, textSize);
+    }
+}
+
+extern "C"
+{
+    UpdateManager* DLL_UpdateCore_UpdateManager_Create(const char16_t* sourcePath, const char16_t* targetPath)
+    {
+        return new UpdateManager { sourcePath ? sourcePath : u"", targetPath ? targetPath : u"" };
+    }
+
+    void DLL_UpdateCore_UpdateManager_Destroy(UpdateManager* manager)
+    {
+        delete manager;
+    }
+
+    void DLL_UpdateCore_UpdateManager_GetLastErrorText(UpdateManager* manager, char16_t* text, int textSize)
+    {
+        CopyText(manager->lastErrorText, text, textSize);
+    }
+
+    UpdateProcess* DLL_UpdateCore_UpdateProcess_Create()
+    {
+        return new UpdateProcess();
+    }
+
+    void DLL_UpdateCore_UpdateProcess_SetRequestCancelProcess(UpdateProcess* process)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        process->isCancelRequested = true;
+        process->changed.notify_all();
+    }
+
+    void DLL_UpdateCore_UpdateProcess_Destroy(UpdateProcess* process)
+    {
+        DLL_UpdateCore_UpdateProcess_SetRequestCancelProcess(process);
+        if (process->worker.joinable())
+        {
+            process->worker.join();
+        }
+        delete process;
+    }
+
+    bool DLL_UpdateCore_UpdateProcess_Setup(UpdateProcess* process, UpdateManager* manager, int updateMode)
+    {
+        if (manager->sourcePath.empty() || manager->targetPath.empty() || (updateMode != 0 && updateMode != 1))
+        {
+            manager->lastErrorText = manager->sourcePath.empty() ? u"Source path is empty."
+                : manager->targetPath.empty() ? u"Target path is empty." : u"Unknown update mode.";
+            return false;
+        }
+        std::lock_guard<std::mutex> lock(process->mutex);
+        process->sourcePath = manager->sourcePath;
+        process->targetPath = manager->targetPath;
+        process->updateMode = updateMode;
+        process->isSetup = true;
+        return true;
+    }
+
+    bool DLL_UpdateCore_UpdateProcess_Start(UpdateProcess* process)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        if (!process->isSetup || process->isStarted)
+        {
+            process->lastErrorText = process->isStarted ? u"UpdateProcess is already started." : u"UpdateProcess is not set up.";
+            return false;
+        }
+        // Processing is on before the worker starts: the caller's poll ends as soon as it is off.
+        process->isStarted = process->isProcessing = true;
+        process->worker = std::thread([process]
+        {
+            std::unique_lock<std::mutex> lock(process->mutex);
+            auto endItem = CopyTree(process, lock);
+            if (endItem != nullptr)
+            {
+                SetState(process, endItem, u"");
+            }
+            process->isProcessing = false;
+        });
+        return true;
+    }
+
+    bool DLL_UpdateCore_UpdateProcess_IsProcessing(UpdateProcess* process)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        return process->isProcessing;
+    }
+
+    // The state text in the current language, its %s filled in.
+    void DLL_UpdateCore_UpdateProcess_GetStateText(UpdateProcess* process, char16_t* text, int textSize)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        process->isStateRead = true;
+        process->changed.notify_all();
+        auto stateText = Text(process->stateItem, currentLanguage);
+        auto pos = stateText.find(u"%s");
+        CopyText(pos == std::u16string::npos ? stateText : stateText.replace(pos, 2, process->stateArgument), text, textSize);
+    }
+
+    double DLL_UpdateCore_UpdateProcess_GetProgressValue(UpdateProcess* process)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        return process->progressValue;
+    }
+
+    bool DLL_UpdateCore_UpdateProcess_IsWaitingDiskChange(UpdateProcess* process, char16_t* uri, int uriSize)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        CopyText(process->isWaitingDisk ? process->sourcePath : u"", uri, uriSize);
+        return process->isWaitingDisk;
+    }
+
+    void DLL_UpdateCore_UpdateProcess_SetRequestDiskChangeCheck(UpdateProcess* process)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        process->isWaitingDisk = false;
+        process->changed.notify_all();
+    }
+
+    bool DLL_UpdateCore_UpdateProcess_IsSuspendProcesses(UpdateProcess* process)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        return process->isSuspended;
+    }
+
+    void DLL_UpdateCore_UpdateProcess_SetSuspendProcess(UpdateProcess* process, bool suspend)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        process->isSuspended = suspend;
+        process->changed.notify_all();
+    }
+
+    bool DLL_UpdateCore_UpdateProcess_IsProcessError(UpdateProcess* process)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        return process->isError;
+    }
+
+    void DLL_UpdateCore_UpdateProcess_GetLastErrorText(UpdateProcess* process, char16_t* text, int textSize)
+    {
+        std::lock_guard<std::mutex> lock(process->mutex);
+        CopyText(process->lastErrorText, text, textSize);
     }
 }

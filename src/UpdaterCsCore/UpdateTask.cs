@@ -107,6 +107,11 @@ namespace UpdaterCsCore
                         }
                     }
 
+                    // The process can end between two passes, so its last state and progress are
+                    // reported once more.
+                    onUpdateStateText(process.StateText, true);
+                    onUpdateProgressValue(process.ProgressValue, true);
+
                     {
                         string errorText = null;
                         if (process.IsProcessError)
