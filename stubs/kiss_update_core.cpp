@@ -116,6 +116,7 @@ namespace
     const char16_t* CopyTree(UpdateProcess* process, std::unique_lock<std::mutex>& lock)
     {
         fs::path source = process->sourcePath, target = process->targetPath, relative = ".";
+        int updateMode = process->updateMode;
         std::vector<fs::path> files;
         try
         {
@@ -152,7 +153,7 @@ namespace
                 process->changed.wait_for(lock, std::chrono::seconds(1), [process] { return process->isCancelRequested || process->isStateRead; });
                 lock.unlock();
                 auto targetFile = target / relative;
-                if (process->updateMode != 1 || !fs::exists(targetFile) || fs::file_size(targetFile) != fs::file_size(files[i])
+                if (updateMode != 1 || !fs::exists(targetFile) || fs::file_size(targetFile) != fs::file_size(files[i])
                     || fs::last_write_time(targetFile) < fs::last_write_time(files[i]))
                 {
                     fs::create_directories(targetFile.parent_path());
