@@ -72,7 +72,7 @@ namespace UpdateCore
 
         /// <summary>
         /// Replaces each %-spec with {n} in order. Example: "%s of %d" gives "{0} of {1}". The scan
-        /// takes characters from '%' to 'Z' and then drops one more character.
+        /// takes characters from '%' to 'Z' and then drops one more character, if there is one.
         /// </summary>
         public static string ConvertCStyleFormat(string text)
         {
@@ -95,7 +95,7 @@ namespace UpdateCore
                 }
 
                 int add = 0;
-                while (text[pos1 + add] >= '%' && text[pos1 + add] <= 'Z')
+                while (pos1 + add < text.Length && text[pos1 + add] >= '%' && text[pos1 + add] <= 'Z')
                 {
                     add++;
                 }
@@ -105,7 +105,7 @@ namespace UpdateCore
                 }
 
                 var head = text.Substring(0, pos1);
-                var tail = text.Substring(pos1 + (add+1), text.Length - (pos1 + (add + 1)));
+                var tail = text.Substring(Math.Min(pos1 + (add + 1), text.Length));
                 text = head + "{" + args++.ToString() + "}" + tail;
             }
 

@@ -121,14 +121,9 @@ namespace UpdaterCsCore
                     {
                         if (pram[0] == '-')
                         {
-                            // An option given as the last token counts as absent, the same as in
-                            // GetCommandLineParameter.
-                            if (commandLine.Count > i + 1)
+                            if (string.Equals(pram, optionName, StringComparison.OrdinalIgnoreCase))
                             {
-                                if (string.Equals(pram, optionName, StringComparison.OrdinalIgnoreCase))
-                                {
-                                    return true;
-                                }
+                                return true;
                             }
                         }
                     }

@@ -28,6 +28,7 @@ namespace UpdaterCsCore.Tests
             Assert.Equal("繁體中文", GetLanguageName(Language.Chinese_Taiwan));
 
             Assert.Equal("Copying {0}", ConvertCStyleFormat(GetText("UpdateProcess_Copying", Language.English)));
+            Assert.Equal("Copying {0}", ConvertCStyleFormat("Copying %S"));
             Assert.Equal(string.Empty, GetText("NoSuchItem", Language.English));
             SetCurrentLanguage(Language.English);
         }

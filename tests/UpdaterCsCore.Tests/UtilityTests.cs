@@ -19,7 +19,7 @@ namespace UpdaterCsCore.Tests
             Assert.Equal("/tmp/a b", Utility.GetCommandLineParameter(commandLine, "-source"));
             Assert.Equal(string.Empty, Utility.GetCommandLineParameter(commandLine, "-target"));
             Assert.True(Utility.ExistsCommandLineParameter(commandLine, "-SOURCE"));
-            Assert.False(Utility.ExistsCommandLineParameter(commandLine, "-last"));
+            Assert.True(Utility.ExistsCommandLineParameter(commandLine, "-last"));
         }
 
         [Fact]
