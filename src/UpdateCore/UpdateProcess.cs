@@ -52,7 +52,7 @@ namespace UpdateCore
             return result;
         }
 
-        public void SetRequestDiskChangeCehck()
+        public void SetRequestDiskChangeCheck()
         {
             UpdateCore.DllImport.UpdateProcess.DLL_UpdateCore_UpdateProcess_SetRequestDiskChangeCheck(handle);
         }

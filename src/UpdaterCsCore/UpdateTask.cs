@@ -90,7 +90,7 @@ namespace UpdaterCsCore
                                     // made during the prompt is not confirmed as a disk change.
                                     if (cts != null && !cts.IsCancellationRequested)
                                     {
-                                        process.SetRequestDiskChangeCehck();
+                                        process.SetRequestDiskChangeCheck();
                                     }
                                 }
                             }
