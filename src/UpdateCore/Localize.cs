@@ -59,15 +59,15 @@ namespace UpdateCore
             return DllBase.tmpStringBuilder.ToString();
         }
 
-        public static string GetText(string teramName, Language language)
+        public static string GetText(string itemName, Language language)
         {
-            UpdateCore.DllImport.Localize.DLL_UpdateCore_Localize_GetText(teramName, (int)language, DllBase.tmpStringBuilder, DllBase.tmpStringBuilder.Capacity + 1);
+            UpdateCore.DllImport.Localize.DLL_UpdateCore_Localize_GetText(itemName, (int)language, DllBase.tmpStringBuilder, DllBase.tmpStringBuilder.Capacity + 1);
             return DllBase.tmpStringBuilder.ToString();
         }
 
-        public static string GetText(string teramName)
+        public static string GetText(string itemName)
         {
-            return GetText(teramName, GetCurrentLanguage());
+            return GetText(itemName, GetCurrentLanguage());
         }
 
         /// <summary>
