@@ -256,7 +256,7 @@ namespace UpdaterCsCore
         /// <summary>
         /// ※注意作成したファイルを使う側で注意しててください。掃除を行いません。
         /// </summary>
-        public static string CopyFileToTmp(string srcFilePath, out string errorText, string folerNmae = "")
+        public static string CopyFileToTmp(string srcFilePath, out string errorText, string folderName = "")
         {
             errorText = string.Empty;
 
@@ -279,9 +279,9 @@ namespace UpdaterCsCore
                     errorText = "GetTempPath is empty.";
                     return string.Empty;
                 }
-                if (!string.IsNullOrEmpty(folerNmae))
+                if (!string.IsNullOrEmpty(folderName))
                 {
-                    tempFolder = Path.Combine(tempFolder, folerNmae);
+                    tempFolder = Path.Combine(tempFolder, folderName);
                     if (!Directory.Exists(tempFolder))
                     {
                         Directory.CreateDirectory(tempFolder);
