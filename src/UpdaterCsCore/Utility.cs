@@ -88,15 +88,15 @@ namespace UpdaterCsCore
             {
                 for (int i = 0; i < commandLine.Count; i++)
                 {
-                    var pram = commandLine[i];
+                    var param = commandLine[i];
 
-                    if (!string.IsNullOrEmpty(pram))
+                    if (!string.IsNullOrEmpty(param))
                     {
-                        if (pram[0] == '-')
+                        if (param[0] == '-')
                         {
                             if (commandLine.Count > i + 1)
                             {
-                                if (string.Equals(pram, optionName, StringComparison.OrdinalIgnoreCase))
+                                if (string.Equals(param, optionName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     return commandLine[i + 1];
                                 }
@@ -115,13 +115,13 @@ namespace UpdaterCsCore
             {
                 for (int i = 0; i < commandLine.Count; i++)
                 {
-                    var pram = commandLine[i];
+                    var param = commandLine[i];
 
-                    if (!string.IsNullOrEmpty(pram))
+                    if (!string.IsNullOrEmpty(param))
                     {
-                        if (pram[0] == '-')
+                        if (param[0] == '-')
                         {
-                            if (string.Equals(pram, optionName, StringComparison.OrdinalIgnoreCase))
+                            if (string.Equals(param, optionName, StringComparison.OrdinalIgnoreCase))
                             {
                                 return true;
                             }
