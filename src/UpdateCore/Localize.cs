@@ -99,10 +99,6 @@ namespace UpdateCore
                 {
                     add++;
                 }
-                if(pos1 == -1)
-                {
-                    break;
-                }
 
                 var head = text.Substring(0, pos1);
                 var tail = text.Substring(Math.Min(pos1 + (add + 1), text.Length));
