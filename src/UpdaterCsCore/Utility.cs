@@ -151,9 +151,7 @@ namespace UpdaterCsCore
             // in a name is not read as an escape.
             currentPath = currentPath.Replace("%", "%25");
             var sourceRelativePath = relativePath.Replace("%", "%25");
-            var result = new Uri(new Uri(currentPath), sourceRelativePath).LocalPath.Replace("%25", "%");
-
-            return result;
+            return new Uri(new Uri(currentPath), sourceRelativePath).LocalPath.Replace("%25", "%");
         }
 
         #region WIN32API
